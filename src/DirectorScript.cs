@@ -4,7 +4,7 @@ using System.Collections;
 public class DirectorScript : MonoBehaviour
 {
     [SerializeField]
-    private LookingGlass.Holoplay holoplay;
+    private LookingGlass.JugglerHD holoplay;
     [SerializeField]
     private Transform camTransform;
     [SerializeField]
