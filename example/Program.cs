@@ -150,12 +150,20 @@ public class Scene
         return Report();
     }
 
+    /// <summary>
+    /// The sphere buffer: position x, y, z, radius and material a sphere.
+    /// </summary>
+    public float[] Spheres()
+    {
+        float[] spheres = new float[82 * 5];
+        juggler.LightfieldMaterial.GetBuffer("_SphereArray").GetData(spheres);
+        return spheres;
+    }
+
     private string Report()
     {
         Material material = juggler.LightfieldMaterial;
-        // Each sphere: position x, y, z, radius, material.
-        float[] spheres = new float[82 * 5];
-        material.GetBuffer("_SphereArray").GetData(spheres);
+        float[] spheres = Spheres();
         int sphereCount = Enumerable.Range(0, 82).Count(i => spheres[i * 5 + 3] > 0f);
         string globes = string.Join(" ", Enumerable.Range(79, 3).Select(i =>
             $"globe{i - 78}={V(new Vector3(spheres[i * 5], spheres[i * 5 + 1], spheres[i * 5 + 2]))}"));

@@ -29,16 +29,6 @@ public static class Frames
         return scene;
     }
 
-    /// <summary>
-    /// The sphere buffer: position x, y, z, radius and material a sphere.
-    /// </summary>
-    public static float[] Spheres(Scene scene)
-    {
-        float[] spheres = new float[82 * 5];
-        scene.juggler.LightfieldMaterial.GetBuffer("_SphereArray").GetData(spheres);
-        return spheres;
-    }
-
     public static float F(string value) => float.Parse(value, CultureInfo.InvariantCulture);
 
     public static float[] V(string value) => value.Split(',').Select(F).ToArray();

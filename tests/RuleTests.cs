@@ -100,10 +100,10 @@ public class JugglerTests
     {
         Scene plain = Started();
         Assert.Equal("82", Run(plain, "")["spheres"]);
-        float[] before = Spheres(plain);
+        float[] before = plain.Spheres();
         Scene enhanced = Started();
         Assert.Equal("82", Run(enhanced, "N")["spheres"]);
-        float[] after = Spheres(enhanced);
+        float[] after = enhanced.Spheres();
         // Body, head and eyes are the first 11 spheres; the globes the last 3.
         Assert.Equal(before.Take(55).Concat(before.Skip(395)), after.Take(55).Concat(after.Skip(395)));
         Assert.NotEqual(before.Skip(55).Take(340), after.Skip(55).Take(340));
