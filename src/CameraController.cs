@@ -191,8 +191,8 @@ public class CameraController : MonoBehaviour
 		var mouse = Mouse.current;
 		if (mouse != null) //Mouse I/O
 		{
-            // The pixel delta is scaled by deltaTime, so the look rate depends on frame time.
-            Vector2 look = mouseLookSpeed * Time.deltaTime * mouse.delta.ReadValue();
+            // The pixel delta is already per frame, so it is not scaled by deltaTime.
+            Vector2 look = mouseLookSpeed * mouse.delta.ReadValue();
 			if (initialized) {
 				transform.Rotate(Vector3.up, look.x, Space.World);
 				// A non-zero mouse pitch replaces the gamepad pitch. Yaw from both devices adds

@@ -61,7 +61,7 @@ public class JobTests
         Assert.True(1.2f > z[0] && z[0] - z[1] < z[1] - z[2]);
         Run(scene, "LeftStick=0,1");
         Assert.Equal(z[2] - 1f / 60f, camera.position.z, 5);
-        Run(scene, "Mouse=600,0");
+        Run(scene, "Mouse=10,0");
         Assert.Equal(-0.174f, scene.camera.transform.forward.x, 3);
     }
 

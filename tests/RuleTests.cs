@@ -125,7 +125,7 @@ public class MoverTests
     public void CameraControllerAndFlyAroundHoldPitchWithin89Degrees()
     {
         Scene scene = Started();
-        Assert.Equal("89.000", Run(scene, "Mouse=0,-6000")["cameraPitch"]);
+        Assert.Equal("89.000", Run(scene, "Mouse=0,-100")["cameraPitch"]);
         Assert.Equal("-89.000", Run(Started(), "SpaceNav=0,0,0,-6000,0,0")["cameraPitch"]);
     }
 

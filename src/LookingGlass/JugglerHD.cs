@@ -127,6 +127,7 @@ namespace LookingGlass
 
         private void InitShaderSphereBuffer()
         {
+            perfectSphereComputeBuffer?.Release();
             perfectSphereComputeBuffer = new ComputeBuffer(82, Marshal.SizeOf(typeof(PerfectSphere)));
         }
 
@@ -374,7 +375,7 @@ namespace LookingGlass
             float speedOfCameraChange = Mathf.Abs(distanceToCamera - lastDist);
             if (speedOfCameraChange > 1f)
             {
-                distanceToCamera -= speedOfCameraChange - 1f;
+                distanceToCamera -= Mathf.Sign(distanceToCamera - lastDist) * (speedOfCameraChange - 1f);
             }
 
             if (distanceToCamera < 0.01f)

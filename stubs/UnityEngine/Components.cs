@@ -131,6 +131,11 @@ namespace UnityEngine
 
         public void GetData(Array values) => Copy(values, true);
 
+        // No GPU memory here: the garbage collector frees the bytes.
+        public void Release()
+        {
+        }
+
         private void Copy(Array values, bool toValues)
         {
             GCHandle handle = GCHandle.Alloc(values, GCHandleType.Pinned);

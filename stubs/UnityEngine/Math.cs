@@ -18,6 +18,7 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Min(float a, float b) => Math.Min(a, b);
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
