@@ -97,10 +97,9 @@ namespace LookingGlass
 
             InitShaderSphereBuffer();
 
-            float sinRY = UnityEngine.Mathf.Atan2((0.5f * 0.75f) * 1.8f, 0.9f);
-            float RY = (UnityEngine.Mathf.Atan2(0.5f, 0.9f) * 57.29578f);
+            float halfFieldOfView = Mathf.Atan2(0.5f, 0.9f) * Mathf.Rad2Deg;
 
-            projection = Matrix4x4.Perspective(RY * 2.0f, 0.75f, 0.0f, 10.0f);
+            projection = Matrix4x4.Perspective(halfFieldOfView * 2.0f, 0.75f, 0.0f, 10.0f);
 
             Vector4 col = projection.GetColumn(2);
             col = -col;
@@ -161,7 +160,7 @@ namespace LookingGlass
                     }
                 }
             }
-            distanceToCamera = sum / (float)count;
+            distanceToCamera = sum / count;
 
             // Limit how much away we will focus, closest target should be
             // visible at the bottom of our focus distance
@@ -236,12 +235,12 @@ namespace LookingGlass
                 fadeTime += Time.deltaTime * 0.1f;
                 if (fadeTime > 1f)
                 {
-                    fadeTime -= UnityEngine.Mathf.Floor(fadeTime);
+                    fadeTime -= Mathf.Floor(fadeTime);
                 }
-                fade = (UnityEngine.Mathf.Sin(fadeTime * 3.1415927f * 2f) * 0.5f) + 0.5f;
+                fade = (Mathf.Sin(fadeTime * Mathf.PI * 2f) * 0.5f) + 0.5f;
             }
-            float speed = Mathf.Lerp(5 * Time.deltaTime * this.speed, 1f, Mathf.Min(cameraSpeed, 1)); ;
-            focalPlaneDistance = Mathf.Lerp(focalPlaneDistance, distanceToCamera, speed);
+            float focusSpeed = Mathf.Lerp(5 * Time.deltaTime * speed, 1f, Mathf.Min(cameraSpeed, 1));
+            focalPlaneDistance = Mathf.Lerp(focalPlaneDistance, distanceToCamera, focusSpeed);
 
             LightfieldMaterial.SetFloat("_Fade", fade);
             LightfieldMaterial.SetFloat("_FadeSplash", fadeSplash);
@@ -314,12 +313,12 @@ namespace LookingGlass
             }
             else
             {
-                Vector3 handPos1 = new Vector3(-0.1330711f, -0.06090057f, -0.03502348f);
-                Vector3 handPos2 = new Vector3(-0.1638542f, -0.06170889f, -0.04937344f);
-                Vector3 elbowPos1 = new Vector3(-0.205701f, -0.1631963f, 0.1747626f);
-                Vector3 elbowPos2 = new Vector3(-0.1723142f, -0.1046455f, 0.162622f);
+                Vector3 elbowPos1 = new Vector3(-0.1330711f, -0.06090057f, -0.03502348f);
+                Vector3 elbowPos2 = new Vector3(-0.1638542f, -0.06170889f, -0.04937344f);
+                Vector3 handPos1 = new Vector3(-0.205701f, -0.1631963f, 0.1747626f);
+                Vector3 handPos2 = new Vector3(-0.1723142f, -0.1046455f, 0.162622f);
 
-                UpdateArmNew(bodyPos, bodyDir, bodyTangent, -1f, time, elbowPos1, elbowPos2, handPos1, handPos2);
+                UpdateArmNew(bodyPos, bodyDir, bodyTangent, -1f, time, handPos1, handPos2, elbowPos1, elbowPos2);
             }
 
             if (enhance)
@@ -328,17 +327,17 @@ namespace LookingGlass
             }
             else
             {
-                Vector3 handPos1 = new Vector3(0.2059535f, -0.06695729f, -0.06494752f);
-                Vector3 handPos2 = new Vector3(0.2139776f, -0.06065086f, -0.04810308f);
-                Vector3 elbowPos1 = new Vector3(0.267135f, -0.1515718f, 0.1650455f);
-                Vector3 elbowPos2 = new Vector3(0.1993796f, -0.09376357f, 0.1693054f);
+                Vector3 elbowPos1 = new Vector3(0.2059535f, -0.06695729f, -0.06494752f);
+                Vector3 elbowPos2 = new Vector3(0.2139776f, -0.06065086f, -0.04810308f);
+                Vector3 handPos1 = new Vector3(0.267135f, -0.1515718f, 0.1650455f);
+                Vector3 handPos2 = new Vector3(0.1993796f, -0.09376357f, 0.1693054f);
 
-                UpdateArmNew(bodyPos, bodyDir, bodyTangent, 1f, time, elbowPos1, elbowPos2, handPos1, handPos2);
+                UpdateArmNew(bodyPos, bodyDir, bodyTangent, 1f, time, handPos1, handPos2, elbowPos1, elbowPos2);
             }
 
             if (enhance)
             {
-                UpdateLeg(bodyPos, bodyDir, bodyTangent, -1f, new Vector3(-0.085f, -0.4639091f, -0.035f), -30f * 0.0174532925f);
+                UpdateLeg(bodyPos, bodyDir, bodyTangent, -1f, new Vector3(-0.085f, -0.4639091f, -0.035f), -30f * Mathf.Deg2Rad);
             }
             else
             {
@@ -350,7 +349,7 @@ namespace LookingGlass
 
             if (enhance)
             {
-                UpdateLeg(bodyPos, bodyDir, bodyTangent, 1f, new Vector3(0.06f, -0.463551f, 0.056f), -10f * 0.0174532925f);
+                UpdateLeg(bodyPos, bodyDir, bodyTangent, 1f, new Vector3(0.06f, -0.463551f, 0.056f), -10f * Mathf.Deg2Rad);
             }
             else
             {
@@ -406,27 +405,26 @@ namespace LookingGlass
 
         private void AddSphereArray(Vector3 pos, Vector3 posDelta, int sphereCount, float startRadius, float endRadius, int material, int truncate = 0)
         {
-            float d = 1f / sphereCount;
             for (int i = 0; i < sphereCount-truncate; i++)
             {
-                float normalizedIndex = ((float)i) / ((float)(sphereCount - 1));
+                float normalizedIndex = (float)i / (sphereCount - 1);
                 Vector3 addPos = pos + posDelta * normalizedIndex;
-                AddSphere(addPos, UnityEngine.Mathf.Lerp(startRadius, endRadius, normalizedIndex), material);
+                AddSphere(addPos, Mathf.Lerp(startRadius, endRadius, normalizedIndex), material);
             }
         }
 
         private Vector3 AngleVector(float yaw, float pitch)
         {
-            float cosp = UnityEngine.Mathf.Cos(pitch);
-            return new Vector3(UnityEngine.Mathf.Cos(yaw) * cosp, UnityEngine.Mathf.Sin(yaw) * cosp, UnityEngine.Mathf.Sin(pitch));
+            float cosp = Mathf.Cos(pitch);
+            return new Vector3(Mathf.Cos(yaw) * cosp, Mathf.Sin(yaw) * cosp, Mathf.Sin(pitch));
         }
 
         private void UpdateArm(Vector3 bodyPos, Vector3 bodyDir, Vector3 bodyTangent, float leftRight, float time, float upperSwing, float upperAngle, float lowerSwing, float lowerAngle, float upperTwist)
         {
             float ftime = time * Mathf.PI * 2;
             Vector3 shoulderPos = bodyPos + (0.22f) * bodyDir + (0.085f * leftRight) * bodyTangent;
-            float upperAngleRad = upperAngle * 0.0174532925f;
-            Vector3 upperArmPom = new Vector3(leftRight * UnityEngine.Mathf.Cos(upperAngleRad), UnityEngine.Mathf.Sin(upperAngleRad), 0f);
+            float upperAngleRad = upperAngle * Mathf.Deg2Rad;
+            Vector3 upperArmPom = new Vector3(leftRight * Mathf.Cos(upperAngleRad), Mathf.Sin(upperAngleRad), 0f);
             Debug.DrawLine(shoulderPos, shoulderPos + upperArmPom, Color.red);
             float newAngle = (-Mathf.Sin(ftime) * upperSwing);
             Vector3 upperArmPom3 = new Vector3(0, Mathf.Sin(newAngle), Mathf.Cos(newAngle));
@@ -488,7 +486,7 @@ namespace LookingGlass
         private void UpdateLegNew(Vector3 bodyPos, Vector3 bodyDir, Vector3 tangentDir, float leftRight, float time, Vector3 footPos, Vector3 kneePos1, Vector3 kneePos2)
         {
             Vector3 thighPos = bodyPos + (-0.04284833f) * Vector3.up + (0.072f * leftRight) * Vector3.right;
-            float ftime = (time + 0) * Mathf.PI * 2;
+            float ftime = time * Mathf.PI * 2;
             Vector3 kneePos = Vector3.Lerp(kneePos1, kneePos2, Mathf.Cos(ftime) * 0.5f + 0.5f);
             AddSphereArray(thighPos, kneePos-thighPos, 8, 24f / 1000f, 24f/ 1000f, 1, 1);
             AddSphereArray(kneePos, footPos - kneePos, 9, 24f / 1000f, 11f / 1000f, 1, 0);
@@ -497,11 +495,11 @@ namespace LookingGlass
 
         private Vector3 GlobePos(float time, float height)
         {
-            float radSq = 0.18f;
+            float radius = 0.18f;
             float g = -7.85f;
             float v_0 = (-g * 0.5f);
             float y = v_0 * time + 0.5f * g * (time * time);
-            return new Vector3(0.01144838f - radSq + time * radSq * 2, -0.061f + y * height, 0.1596958f);
+            return new Vector3(0.01144838f - radius + time * radius * 2, -0.061f + y * height, 0.1596958f);
         }
 
         private Vector3[] globeRotations = new Vector3[3];
@@ -515,7 +513,7 @@ namespace LookingGlass
             int i;
             for (i = 0; i < 3; ++i)
             {
-                float tt = UnityEngine.Mathf.Repeat(time + i * 1f, 3f);
+                float tt = Mathf.Repeat(time + i * 1f, 3f);
                 float th = h;
                 float sign = 1f;
                 if (tt >= 2)
