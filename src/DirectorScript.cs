@@ -252,8 +252,7 @@ public class DirectorScript : MonoBehaviour
 
     void ToggleMute()
     {
-        bool mute = jugglerAudio.mute;
-        jugglerAudio.mute = !mute;
+        jugglerAudio.mute = !jugglerAudio.mute;
     }
 
     void SetSpeed(float newSpeed)

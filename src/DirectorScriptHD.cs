@@ -104,7 +104,7 @@ public class DirectorScriptHD : MonoBehaviour {
 
   void Update() {
     // Update audio timer.
-    audioTimer += (float)Time.deltaTime * (30f/24f) * speed;
+    audioTimer += Time.deltaTime * (30f/24f) * speed;
     if (audioTimer >= 1f) {
       // Subtracting 1 instead of zeroing keeps the remainder, so beats don't drift from the
       // motion.
@@ -220,13 +220,12 @@ public class DirectorScriptHD : MonoBehaviour {
 
   private void ChangeGlobeMaterial() {
     // Cycles 0, 1, 2, 0.
-    glassSpheres = (glassSpheres + (1)) % 3;
+    glassSpheres = (glassSpheres + 1) % 3;
     jugglerHD.glassSpheres = glassSpheres;
   }
 
   private void ToggleMute() {
-    bool mute = jugglerAudio.mute;
-    jugglerAudio.mute = !mute;
+    jugglerAudio.mute = !jugglerAudio.mute;
   }
 
   private void SetSpeed(float newSpeed) {

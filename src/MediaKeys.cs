@@ -23,8 +23,6 @@ public static class MediaKeys
 
     public static ButtonType GetPressedButton()
     {
-        var type = ButtonType.None;
-
         // Low byte 1 means the key was pressed since the previous query. Only one button is
         // reported per call, checked in the order Next, Previous, Pause.
         if (BitConverter.GetBytes(GetAsyncKeyState(VK_MEDIA_NEXT_TRACK))[0] == 0x01)
@@ -42,6 +40,6 @@ public static class MediaKeys
             return ButtonType.Pause;
         }
 
-        return type;
+        return ButtonType.None;
     }
 }
