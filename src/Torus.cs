@@ -35,16 +35,16 @@ public class Torus : MonoBehaviour
 
 		//Carry Camera on this universe's collision physics
 
-		//1. Grab pre-collision velocity
-		var velocityBeforeCollision = _controller.transform.position;
+		//1. Grab pre-collision position
+		var positionBeforeCollision = _controller.transform.position;
 
 		//2. Set new position along on contact
 		_controller.transform.position = collisionPos;
 
-		//3. Find collision physics velocity
-		var totalVelocity = _controller.transform.position - velocityBeforeCollision;
+		//3. Find the controller's displacement
+		var displacement = _controller.transform.position - positionBeforeCollision;
 
 		//4. Carry onto primary camera
-		Camera.main.transform.Translate(totalVelocity, Space.World);
+		Camera.main.transform.Translate(displacement, Space.World);
 	}
 }
